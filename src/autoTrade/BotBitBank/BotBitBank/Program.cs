@@ -44,6 +44,9 @@ namespace BotBitBank
         [STAThread]
         static void Main(string[] args)
         {
+            //Shift_JIS 利用のためエンコーディング登録
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
             pairs = new CurrencyPairList();
             bool orderCloseFlg = false;
             bool runEndFlg = false;
@@ -660,7 +663,7 @@ namespace BotBitBank
 
                     outStr = outStr + ErrorReason.getErrorMsg(res.Data.ErrorCode) + Environment.NewLine;
 
-                    resErrMsg = res.Data.ErrorCode.ToString()+":" + ErrorReason.getErrorMsg(res.Data.ErrorCode);
+                    resErrMsg = ErrorReason.getErrorMsg(res.Data.ErrorCode);
                     AltObject.txtFileOut(logPath, outStr);
 
                 }
