@@ -168,15 +168,25 @@ namespace BotBitBank.Tests
         [Fact]
         public void MaintenanceRefusalIsRetriedUntilResumed()
         {
-            writeParams(dir, new { MaeSabun = 0, AtoSabun = 0 });
-            exchange.Suspended = true;
+            writeParams(dir, new { MaeOrderCloseChkInt = 1, AtoOrderCloseChkCnt = 2, AtoOrderCloseChkInt = 0 });
+            Func<int> refusals = () => Regex.Matches(read(dir, "BitBankApiLog.txt"), "\"code\":70004").Count;
 
+            //前注文
+            exchange.Suspended = true;
             var bot = start(dir);
-            waitFor(() => Regex.Matches(read(dir, "BitBankApiLog.txt"), "\"code\":70004").Count >= 2);
+            waitFor(() => refusals() >= 2);
+            exchange.Suspended = false;
+            waitFor(() => orders().Length == 1);
+
+            //後注文
+            exchange.Suspended = true;
+            exchange.SetPrice(9990m);
+            waitFor(() => refusals() >= 4);
             exchange.Suspended = false;
 
             Assert.Equal(0, exit(bot));
-            Assert.Equal(2, orders().Length);
+            //後注文価格は 前注文 9990 + 20 のまま
+            Assert.Equal(("sell", "10010"), (orders()[1].side, orders()[1].price));
         }
 
         [Fact]

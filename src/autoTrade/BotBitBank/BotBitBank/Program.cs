@@ -293,6 +293,8 @@ namespace BotBitBank
                         if (resErrMsg == "trade temporarily unavailable.")
                         {
                             //メンテ中 リトライ
+                            //再設定で後注文差分が重ならないよう価格を戻す
+                            orderPrice = orderPrice - initParam.AtoSabun;
                             System.Threading.Thread.Sleep(2000);
 
                             continue;
