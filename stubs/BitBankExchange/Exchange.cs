@@ -146,17 +146,21 @@ namespace BitBankExchange
                 }
 
                 string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                object answer;
-                try
+                string json;
+                //応答の直列化まで注文を固定(価格変更による約定と競合させない)
+                lock (Orders)
                 {
-                    answer = route(ctx.Request, body);
-                }
-                catch (Exception)
-                {
-                    answer = error(10002);
+                    try
+                    {
+                        json = JsonConvert.SerializeObject(route(ctx.Request, body));
+                    }
+                    catch (Exception)
+                    {
+                        json = JsonConvert.SerializeObject(error(10002));
+                    }
                 }
 
-                byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
+                byte[] bytes = Encoding.UTF8.GetBytes(json);
                 ctx.Response.ContentType = "application/json";
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
@@ -183,16 +187,10 @@ namespace BitBankExchange
                     var p = JObject.Parse(body);
                     return PlaceOrder((string)p["pair"], (string)p["side"], (string)p["type"], (string)p["amount"], (string)p["price"]);
                 case "GET /v1/user/spot/order":
-                    lock (Orders)
-                    {
-                        var order = Orders.FirstOrDefault(o => o.order_id.ToString() == req.QueryString["order_id"]);
-                        return order == null ? error(50009) : success(order);
-                    }
+                    var order = Orders.FirstOrDefault(o => o.order_id.ToString() == req.QueryString["order_id"]);
+                    return order == null ? error(50009) : success(order);
                 case "POST /v1/user/spot/cancel_order":
-                    lock (Orders)
-                    {
-                        return cancelOrder((long)JObject.Parse(body)["order_id"]);
-                    }
+                    return cancelOrder((long)JObject.Parse(body)["order_id"]);
                 default:
                     return error(10000);
             }
