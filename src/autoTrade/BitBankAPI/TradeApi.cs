@@ -59,11 +59,7 @@ namespace BitBankAPI
             lastNonce = Math.Max(lastNonce + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             string nonce = lastNonce.ToString();
 
-            string sign;
-            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(apiSecret)))
-            {
-                sign = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(nonce + (body ?? path)))).ToLower();
-            }
+            string sign = Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(apiSecret), Encoding.UTF8.GetBytes(nonce + (body ?? path)))).ToLower();
 
             var req = new HttpRequestMessage(method, settings.privateUrl + path);
             req.Headers.Add("ACCESS-KEY", apiKey);
