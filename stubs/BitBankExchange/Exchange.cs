@@ -32,7 +32,7 @@ namespace BitBankExchange
     public class Exchange
     {
         public List<ExchangeOrder> Orders = new List<ExchangeOrder>();
-        //メンテ中: 新規注文は 70004
+        //メンテ中: 新規注文・取消は 70004
         public bool Suspended;
         public decimal Price { get; private set; }
 
@@ -123,6 +123,7 @@ namespace BitBankExchange
 
         object cancelOrder(long id)
         {
+            if (Suspended) return error(70004);
             var order = Orders.FirstOrDefault(o => o.order_id == id);
             if (order == null) return error(50009);
             if (order.status != "UNFILLED") return error(50010);

@@ -100,6 +100,18 @@ namespace BotBitBank.Tests
             //未約定の後注文は次回起動のため注文番号ファイルに残る
             Assert.Equal(o[^1].order_id.ToString(), read(dir, "orderNo.txt"));
             Assert.Contains("Order Cancel OK !", tradeLog(dir));
+
+            //取消拒否(メンテ中)→再発注せず終了、注文番号ファイルは残る
+            string refused = newDir();
+            writeParams(refused, new { MaeOrderCloseChkCnt = 2, MaeOrderCloseChkInt = 2 });
+            int placed = o.Length;
+            bot = start(refused);
+            waitFor(() => orders().Length > placed);
+            exchange.Suspended = true;
+
+            Assert.Equal(99, exit(bot));
+            Assert.Equal(("buy", "9980", "UNFILLED"), (orders()[^1].side, orders()[^1].price, orders()[^1].status));
+            Assert.Equal(orders()[^1].order_id.ToString(), read(refused, "orderNo.txt"));
         }
 
         [Fact]

@@ -725,6 +725,11 @@ namespace BotBitBank
                         //50010 完了した注文はキャンセルできません。
                         retCode = 1;
                     }
+                    else
+                    {
+                        //その他のエラー→取消失敗
+                        retCode = 99;
+                    }
                 }
               
 
@@ -737,7 +742,11 @@ namespace BotBitBank
                 retCode = 99;
             }
 
-            orderNoFileOut(string.Empty);
+            //取消失敗の注文は次回起動で確認するため残す
+            if (retCode != 99)
+            {
+                orderNoFileOut(string.Empty);
+            }
 
             return retCode;
         }
