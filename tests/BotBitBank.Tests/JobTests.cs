@@ -110,8 +110,9 @@ namespace BotBitBank.Tests
             exchange.Suspended = true;
 
             Assert.Equal(99, exit(bot));
-            Assert.Equal(("buy", "9980", "UNFILLED"), (orders()[^1].side, orders()[^1].price, orders()[^1].status));
-            Assert.Equal(orders()[^1].order_id.ToString(), read(refused, "orderNo.txt"));
+            o = orders();
+            Assert.Equal(("buy", "9980", "UNFILLED"), (o[^1].side, o[^1].price, o[^1].status));
+            Assert.Equal(o[^1].order_id.ToString(), read(refused, "orderNo.txt"));
         }
 
         [Fact]
