@@ -644,7 +644,7 @@ namespace BotBitBank
                 //発注
                 var res = trdApi.PostOrder(orderReq).Result;
 
-                if (res.Success.ToString() == "1")
+                if (res.Success == 1)
                 {
                     orderId = res.Data.Order_id.ToString();
                     remainAmount = res.Data.DecRemaining_amount;
