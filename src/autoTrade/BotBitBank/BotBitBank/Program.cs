@@ -690,8 +690,6 @@ namespace BotBitBank
         static int orderCancel(string orderID)
         {
             int retCode = 0;
-            Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("order_id", orderID);
             CancelOrderReq req = new CancelOrderReq();
 
             req.Pair = initParam.TradePair;
